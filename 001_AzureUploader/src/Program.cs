@@ -411,6 +411,13 @@ namespace AzureUploader
             if (!string.IsNullOrEmpty(AccountName) && !string.IsNullOrEmpty(AccountKey) && !string.IsNullOrEmpty(ContainerName) && !string.IsNullOrEmpty(SchedulerId))
             {
                 connection = "DefaultEndpointsProtocol=https;AccountName=" + AccountName + ";AccountKey=" + AccountKey;
+                // A BlobEndpoint setting points the run at another blob service, such as the
+                // storage emulator on this machine.
+                string blobEndpoint = System.Configuration.ConfigurationManager.AppSettings["BlobEndpoint"];
+                if (!string.IsNullOrEmpty(blobEndpoint))
+                {
+                    connection += ";BlobEndpoint=" + blobEndpoint + "/" + AccountName;
+                }
                 account = CloudStorageAccount.Parse(connection);
                 blobclient = account.CreateCloudBlobClient();
                 container = blobclient.GetContainerReference(ContainerName);
