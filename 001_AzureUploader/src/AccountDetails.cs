@@ -4,7 +4,7 @@ namespace AzureUploader
     /// Storage account credentials. Neither the name nor the key is checked here, so empty or null
     /// values pass through.
     /// </summary>
-    class AccountDetails
+    public class AccountDetails
     {
         private int _Id;
         private string _AccountName;

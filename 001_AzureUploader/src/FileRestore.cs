@@ -6,7 +6,7 @@ namespace AzureUploader
     /// Per-file restore record. The target location in RestorePath is stored apart from the source
     /// FilePath.
     /// </summary>
-    class FileRestore
+    public class FileRestore
     {
         private int _RestoreId;
         private int _SchedulerId;

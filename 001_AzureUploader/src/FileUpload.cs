@@ -2,7 +2,7 @@ using System;
 
 namespace AzureUploader
 {
-    class FileUpload
+    public class FileUpload
     {
         private int _FileID;
         private int _SchedulerId;

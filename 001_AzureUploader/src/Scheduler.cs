@@ -6,7 +6,7 @@ namespace AzureUploader
     /// One backup schedule. Every setter stores its value as given, and nothing here validates the
     /// mail address, container name or type.
     /// </summary>
-    class Scheduler
+    public class Scheduler
     {
         private int _SchedulerId;
         private string _SchedulerName;

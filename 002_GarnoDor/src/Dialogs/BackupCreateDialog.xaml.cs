@@ -5,13 +5,13 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.IO;
 using Microsoft.WindowsAzure;
-using Microsoft.WindowsAzure.StorageClient;
 using Microsoft.Win32.TaskScheduler;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using GarnoDor.Logics;
+using AzureUploader;
 
 namespace GarnoDor.Dialogs
 {
@@ -319,7 +319,7 @@ namespace GarnoDor.Dialogs
                 {
                     int schedulerId;
 
-                    Scheduler obj = new Logics.Scheduler
+                    Scheduler obj = new Scheduler
                     {
                         SchedulerName = txtBackupName.Text,
                         MailId = txtEmail.Text,

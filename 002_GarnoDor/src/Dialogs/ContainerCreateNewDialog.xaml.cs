@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using GarnoDor.Logics;
+using AzureUploader;
 
 namespace GarnoDor.Dialogs
 {

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Runtime.CompilerServices;
 using GarnoDor.Logics;
+using AzureUploader;
 
 namespace GarnoDor.Dialogs
 {

@@ -14,6 +14,7 @@ using Microsoft.WindowsAzure.Storage.Blob;
 using Microsoft.WindowsAzure.Storage.File;
 using Microsoft.WindowsAzure.Storage.Table;
 using Microsoft.WindowsAzure.Storage.Queue;
+using AzureUploader;
 
 namespace GarnoDor.Dialogs
 {
@@ -137,7 +138,7 @@ namespace GarnoDor.Dialogs
             {
                 List<string> de = (List<string>)details;
 
-                string accountString = "DefaultEndpointsProtocol=https;AccountName=" + de[1] + ";AccountKey=" + de[2];
+                string accountString = "DefaultEndpointsProtocol=https;AccountName=" + de[1] + ";AccountKey=" + de[2] + AzureFunctions.BlobEndpoint(de[1]);
                 CloudStorageAccount storageAccount = CloudStorageAccount.Parse(accountString);
 
                 // Create the blob client.

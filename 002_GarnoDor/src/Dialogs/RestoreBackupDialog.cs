@@ -7,11 +7,13 @@ using System.Windows.Documents;
 using GarnoDor.Logics;
 using System.Data.SqlClient;
 using Microsoft.Win32.TaskScheduler;
+using TriggerCollection = Microsoft.Win32.TaskScheduler.TriggerCollection;
 using System.Windows.Markup;
 using Microsoft.Win32;
 using System.Text.RegularExpressions;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using AzureUploader;
 
 namespace GarnoDor.Dialogs
 {
@@ -272,7 +274,7 @@ namespace GarnoDor.Dialogs
                 {
                     if (!xml.IsExistsSchedulerName(txtBackupName.Text))
                     {
-                        Logics.Scheduler sdRestore = new Logics.Scheduler();
+                        Scheduler sdRestore = new Scheduler();
                         sdRestore.SchedulerName = txtBackupName.Text;
                         sdRestore.MailId = txtEmail.Text;
                         sdRestore.ContactName = txtUserName.Text;

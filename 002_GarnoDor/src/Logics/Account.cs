@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 
 using System.Windows;
+using AzureUploader;
 
 namespace GarnoDor.Logics
 {
