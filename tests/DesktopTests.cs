@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Resources;
 using System.Xml.Linq;
 using AzureUploader;
 using GarnoDor.Logics;
@@ -30,6 +31,17 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(appData, "T Box", "Logs"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
             return new ConnectionsXml();
+        }
+
+        [Fact]
+        public void StartupUri_FindsTheMainWindowAtTheRootOfTheAppsResources()
+        {
+            using (Stream stream = typeof(ConnectionsXml).Assembly.GetManifestResourceStream("GarnoDor.g.resources"))
+            using (var reader = new ResourceReader(stream))
+            {
+                List<string> names = reader.Cast<System.Collections.DictionaryEntry>().Select(e => (string)e.Key).ToList();
+                Assert.Contains("mainwindow.baml", names);
+            }
         }
 
         [Fact]
