@@ -23,12 +23,10 @@ namespace Tests
             this.sandbox = sandbox;
         }
 
-        /// <summary>A ConnectionsXml on an AppData folder of its own, with its data folder.</summary>
+        /// <summary>A ConnectionsXml on an AppData folder of its own, with no data files yet.</summary>
         ConnectionsXml NewXml(out string appData)
         {
-            appData = Path.Combine(sandbox.Root, Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(appData, "T Box", "Data"));
-            Directory.CreateDirectory(Path.Combine(appData, "T Box", "Logs"));
+            appData = sandbox.NewEmptyAppData();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
             return new ConnectionsXml();
         }

@@ -65,12 +65,19 @@ namespace Tests
             return account.CreateCloudBlobClient().GetContainerReference(name);
         }
 
-        /// <summary>A new roaming AppData folder holding the data files with the test account.</summary>
-        public string NewAppData()
+        /// <summary>A new roaming AppData folder with empty T Box data and log folders.</summary>
+        public string NewEmptyAppData()
         {
             string appData = Path.Combine(Root, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(appData, "T Box", "Data"));
             Directory.CreateDirectory(Path.Combine(appData, "T Box", "Logs"));
+            return appData;
+        }
+
+        /// <summary>A new roaming AppData folder holding the data files with the test account.</summary>
+        public string NewAppData()
+        {
+            string appData = NewEmptyAppData();
             new XElement("accounts", new XElement("account", new XAttribute("Id", "1"), new XAttribute("AccountName", AccountName),
                 new XAttribute("AccessKey", AccountKey))).Save(DataFile(appData, "Account"));
             new XElement("schedulers").Save(DataFile(appData, "Scheduler"));
