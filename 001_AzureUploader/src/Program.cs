@@ -76,11 +76,15 @@ namespace AzureUploader
                 {
                     foreach (FileUpload u1 in fileuploadlist)
                     {
+                        double failedBefore = FilesFailed;
                         // A path that is not an existing file is treated as a directory; if it
                         // does not exist either, UploadDirectory catches the failure and counts it
                         // as failed.
                         if (File.Exists(u1.FilePath))
                         {
+                            // A single file counts as scanned, as each file of a folder does.
+                            SizeScan += new FileInfo(u1.FilePath).Length;
+                            FilesScan++;
                             UploadFile(u1.FilePath, u1.FileID.ToString(), u1.UploadCount,u1.UploadTime);
                         }
                         else
@@ -89,8 +93,12 @@ namespace AzureUploader
                         }
                         // The record is stamped with the run's start time, not the end time, so
                         // files changed during the run have a later write time and are sent again
-                        // next run.
-                        ConnectionsXml.UpdateFileUpload(u1.FileID.ToString(),StartDateTime, u1.UploadCount+ 1,true);
+                        // next run. A record with a failure keeps its time and count, so its
+                        // failed files are sent again next run.
+                        if (FilesFailed == failedBefore)
+                        {
+                            ConnectionsXml.UpdateFileUpload(u1.FileID.ToString(),StartDateTime, u1.UploadCount+ 1,true);
+                        }
                     }
                     // Byte totals become megabytes rounded to two places, e.g. 5242880 bytes
                     // becomes 5.0. This must run after the loop and only once, since the same
@@ -159,8 +167,8 @@ namespace AzureUploader
                     DataFunctions.SendMailNotification("tbl_FileUpload records not found", Environment.UserName + "- Job : " + SchedulerName, "no-reply@mailer.example");
                 }
             }
-            // History is written only when at least one file was scanned. SQL backups and restores
-            // never increase FilesScan, so those runs never add a history row.
+            // History is written only when at least one file was scanned. SQL backups never
+            // increase FilesScan, so those runs never add a history row.
             if (FilesScan > 0)
             {
                 UploadHistory uphistory = new UploadHistory();
@@ -214,6 +222,8 @@ namespace AzureUploader
                 if (blobItem.GetType() == typeof(CloudBlockBlob))
                 {
                     var blockBlob = (CloudBlockBlob)blobItem;
+                    FilesScan++;
+                    SizeScan += blockBlob.Properties.Length;
                     // Colons are stripped so a name such as "C:/data/a.txt" becomes "data/a.txt"
                     // under restorePath; its '/' separators are then turned into folder levels.
                     filePath = restorePath + "\\" + blockBlob.Name.Replace(":", "");
@@ -235,18 +245,21 @@ namespace AzureUploader
                     {
                         Directory.CreateDirectory(folderpathdir);
                     }
-                    // OpenWrite does not truncate, so a shorter blob written over a longer
-                    // existing file leaves the old tail bytes in place.
-                    using (var fileStream = File.OpenWrite(filePath))
+                    // Create truncates, so a shorter blob written over a longer existing file
+                    // leaves none of the old bytes in place.
+                    using (var fileStream = File.Create(filePath))
                     {
                         blockBlob.DownloadToStream(fileStream);
                         SizeUpload += fileStream.Length;
+                        FilesUpload++;
 
                     }
                 }
                 else if (blobItem.GetType() == typeof(CloudPageBlob))
                 {
                     var blockBlob = (CloudPageBlob)blobItem;
+                    FilesScan++;
+                    SizeScan += blockBlob.Properties.Length;
                     filePath = restorePath + "\\" + blockBlob.Name.Replace(":", "");
 
                     String[] filepath = filePath.Split('/');
@@ -265,10 +278,11 @@ namespace AzureUploader
                     {
                         Directory.CreateDirectory(folderpathdir);
                     }
-                    using (var fileStream = File.OpenWrite(filePath))
+                    using (var fileStream = File.Create(filePath))
                     {
                         blockBlob.DownloadToStream(fileStream);
                         SizeUpload += fileStream.Length;
+                        FilesUpload++;
 
                     }
                 }

@@ -57,9 +57,9 @@ namespace AzureUploader
                 }
                 catch(Exception)
                 {
-                    // The first database that fails stops the loop; backups already made are still
-                    // returned and uploaded.
-                    return filenames;
+                    // The first database that fails ends the run with its error, which Main mails,
+                    // rather than a partial list passed on as if complete.
+                    throw;
                 }
             }
             return filenames;
