@@ -9,7 +9,7 @@ namespace GarnoDor
 {
     /// <summary>
     /// Wraps one shared OleDb connection to the Access file; every call opens and closes it around
-    /// a single command.
+    /// a single command, and closes it when the command throws too.
     /// </summary>
     class Connetions
     {
@@ -28,17 +28,19 @@ namespace GarnoDor
             }
         }
 
-        /// <summary>
-        /// If the command throws, the connection stays open and the next Open on this instance
-        /// throws as well.
-        /// </summary>
         public int ExecuteNonQuery(string sql)
         {
             OleDbCommand command = new OleDbCommand(sql, con);
             con.Open();
-            int rowAffected = command.ExecuteNonQuery();
-            con.Close();
-            return rowAffected;
+            try
+            {
+                int rowAffected = command.ExecuteNonQuery();
+                return rowAffected;
+            }
+            finally
+            {
+                con.Close();
+            }
         }
 
         /// <summary>
@@ -50,20 +52,32 @@ namespace GarnoDor
             OleDbCommand command = new OleDbCommand(sql, con);
             command.Parameters.AddRange(parameters);
             con.Open();
-            int rowAffected = command.ExecuteNonQuery();
-            con.Close();
-            return rowAffected;
+            try
+            {
+                int rowAffected = command.ExecuteNonQuery();
+                return rowAffected;
+            }
+            finally
+            {
+                con.Close();
+            }
         }
 
         public int ExecuteScalarInt(string sql)
         {
             OleDbCommand command = new OleDbCommand(sql, con);
             con.Open();
-            // The direct cast throws if the scalar is null or not an Int32, for example an empty
-            // result.
-            int count = (int)command.ExecuteScalar();
-            con.Close();
-            return count;
+            try
+            {
+                // The direct cast throws if the scalar is null or not an Int32, for example an
+                // empty result.
+                int count = (int)command.ExecuteScalar();
+                return count;
+            }
+            finally
+            {
+                con.Close();
+            }
         }
 
         public DataTable GetDataTable(string sql)
@@ -71,8 +85,14 @@ namespace GarnoDor
             DataTable dt = new DataTable();
             OleDbDataAdapter da = new OleDbDataAdapter(sql, con);
             con.Open();
-            da.Fill(dt);
-            con.Close();
+            try
+            {
+                da.Fill(dt);
+            }
+            finally
+            {
+                con.Close();
+            }
             return dt;
         }
 
@@ -80,11 +100,17 @@ namespace GarnoDor
         {
             OleDbCommand command = new OleDbCommand(sql, con);
             con.Open();
-            // Convert.ToString turns a null or DBNull scalar into an empty string rather than
-            // throwing.
-            string value = Convert.ToString(command.ExecuteScalar());
-            con.Close();
-            return value;
+            try
+            {
+                // Convert.ToString turns a null or DBNull scalar into an empty string rather than
+                // throwing.
+                string value = Convert.ToString(command.ExecuteScalar());
+                return value;
+            }
+            finally
+            {
+                con.Close();
+            }
         }
     }
 }

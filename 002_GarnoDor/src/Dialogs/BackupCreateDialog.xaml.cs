@@ -311,7 +311,8 @@ namespace GarnoDor.Dialogs
 
         public bool SchedulerSave()
         {
-            // This window is created here but not shown in this method.
+            // This window is created here but not shown in this method, and is closed on the way
+            // out so that it does not keep the application running.
             MainWindow mm = new MainWindow();
             try
             {
@@ -355,6 +356,10 @@ namespace GarnoDor.Dialogs
             {
                 System.Windows.MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return false;
+            }
+            finally
+            {
+                mm.Close();
             }
         }
 

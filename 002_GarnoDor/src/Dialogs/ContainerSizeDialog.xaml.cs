@@ -163,6 +163,11 @@ namespace GarnoDor.Dialogs
                         CloudPageBlob blob = (CloudPageBlob)item;
                         size += blob.Properties.Length;
                     }
+                    else if (item.GetType() == typeof(CloudAppendBlob))
+                    {
+                        CloudAppendBlob blob = (CloudAppendBlob)item;
+                        size += blob.Properties.Length;
+                    }
                     else if (item.GetType() == typeof(CloudBlobDirectory))
                     {
                         CloudBlobDirectory dir = (CloudBlobDirectory)item;

@@ -252,17 +252,21 @@ namespace GarnoDor.Dialogs
                     // without a stored password whether or not the user is logged on.
                     service.RootFolder.RegisterTaskDefinition(txtBackupName.Text, td, TaskCreation.CreateOrUpdate, (System.Environment.UserDomainName + "\\" + System.Environment.UserName), null, TaskLogonType.S4U, null);
                     // True means registration did not throw. Any exception in building or
-                    // registering the task turns into false, with no message.
+                    // registering the task is shown and turns into false.
                     return true;
                 }
             }
-            catch (Exception)
-            { return false; }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return false;
+            }
         }
 
         public bool SchedulerSave()
         {
-            // This window is created but is not shown within this method.
+            // This window is created but is not shown within this method, and is closed on the
+            // way out so that it does not keep the application running.
             MainWindow obj = new MainWindow();
             try
             {
@@ -314,9 +318,14 @@ namespace GarnoDor.Dialogs
                     return false;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return false;
+            }
+            finally
+            {
+                obj.Close();
             }
         }
 
