@@ -7,11 +7,11 @@
 # Azurite's accounts: its built-in devstoreaccount1, or AZURITE_ACCOUNTS=name:base64key.
 set -eu
 here=$(cd "$(dirname "$0")" && pwd)
-bin="$here/../001_AzureUploader/bin/Debug/net48"
+bin="$here/../AzureUploader/bin/Debug/net48"
 state="${TBOX_STUBS:-$HOME/.tbox-stubs}"
 up() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 
-[ -f "$bin/ZenmezoAzureBackup.exe" ] || dotnet build "$here/../001_AzureUploader" > /dev/null
+[ -f "$bin/ZenmezoAzureBackup.exe" ] || dotnet build "$here/../AzureUploader" > /dev/null
 [ -d "$here/node_modules" ] || (cd "$here" && npm ci --no-audit --no-fund > /dev/null)
 mkdir -p "$state"
 if ! up 10000; then
