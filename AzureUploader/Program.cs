@@ -74,22 +74,22 @@ namespace AzureUploader
                 List<FileUpload> fileuploadlist = ConnectionsXml.GetFileUploadDetails(SchedulerId);
                 if (fileuploadlist.Count > 0)
                 {
-                    foreach (FileUpload u1 in fileuploadlist)
+                    foreach (FileUpload upload in fileuploadlist)
                     {
                         double failedBefore = FilesFailed;
                         // A path that is not an existing file is treated as a directory; if it
                         // does not exist either, UploadDirectory catches the failure and counts it
                         // as failed.
-                        if (File.Exists(u1.FilePath))
+                        if (File.Exists(upload.FilePath))
                         {
                             // A single file counts as scanned, as each file of a folder does.
-                            SizeScan += new FileInfo(u1.FilePath).Length;
+                            SizeScan += new FileInfo(upload.FilePath).Length;
                             FilesScan++;
-                            UploadFile(u1.FilePath, u1.FileID.ToString(), u1.UploadCount,u1.UploadTime);
+                            UploadFile(upload.FilePath, upload.FileID.ToString(), upload.UploadCount,upload.UploadTime);
                         }
                         else
                         {
-                            UploadDirectory(u1.FilePath, u1.FileID.ToString(), u1.UploadCount, u1.UploadTime);
+                            UploadDirectory(upload.FilePath, upload.FileID.ToString(), upload.UploadCount, upload.UploadTime);
                         }
                         // The record is stamped with the run's start time, not the end time, so
                         // files changed during the run have a later write time and are sent again
@@ -97,7 +97,7 @@ namespace AzureUploader
                         // failed files are sent again next run.
                         if (FilesFailed == failedBefore)
                         {
-                            ConnectionsXml.UpdateFileUpload(u1.FileID.ToString(),StartDateTime, u1.UploadCount+ 1,true);
+                            ConnectionsXml.UpdateFileUpload(upload.FileID.ToString(),StartDateTime, upload.UploadCount+ 1,true);
                         }
                     }
                     // Byte totals become megabytes rounded to two places, e.g. 5242880 bytes
@@ -115,15 +115,15 @@ namespace AzureUploader
             }
             else if(Type == "RestoreFile")
             {
-                List<FileRestore> fileuploadlist = ConnectionsXml.GetFileRestoreDetails(SchedulerId);
-                if (fileuploadlist.Count > 0)
+                List<FileRestore> filerestorelist = ConnectionsXml.GetFileRestoreDetails(SchedulerId);
+                if (filerestorelist.Count > 0)
                 {
-                    foreach (FileRestore u1 in fileuploadlist)
+                    foreach (FileRestore restore in filerestorelist)
                     {
                         // Every restore entry lists the whole container, so each entry downloads
                         // all blobs again to its own restore path.
-                        RestoreFiles(u1.FilePath,u1.RestorePath);
-                        ConnectionsXml.UpdateFileRestore(u1.RestoreId.ToString(), StartDateTime, u1.RestoreCount + 1,true);
+                        RestoreFiles(restore.FilePath,restore.RestorePath);
+                        ConnectionsXml.UpdateFileRestore(restore.RestoreId.ToString(), StartDateTime, restore.RestoreCount + 1,true);
                     }
 
                     SizeScan = Math.Round((SizeScan / 1048576), 2);
@@ -257,10 +257,10 @@ namespace AzureUploader
                 }
                 else if (blobItem.GetType() == typeof(CloudPageBlob))
                 {
-                    var blockBlob = (CloudPageBlob)blobItem;
+                    var pageBlob = (CloudPageBlob)blobItem;
                     FilesScan++;
-                    SizeScan += blockBlob.Properties.Length;
-                    filePath = restorePath + "\\" + blockBlob.Name.Replace(":", "");
+                    SizeScan += pageBlob.Properties.Length;
+                    filePath = restorePath + "\\" + pageBlob.Name.Replace(":", "");
 
                     String[] filepath = filePath.Split('/');
                     String folderpathdir = string.Empty;
@@ -280,7 +280,7 @@ namespace AzureUploader
                     }
                     using (var fileStream = File.Create(filePath))
                     {
-                        blockBlob.DownloadToStream(fileStream);
+                        pageBlob.DownloadToStream(fileStream);
                         SizeUpload += fileStream.Length;
                         FilesUpload++;
 
@@ -290,10 +290,9 @@ namespace AzureUploader
                 // blob names keep their full relative path.
                 if (blobItem.GetType() == typeof(CloudBlobDirectory))
                 {
-                    var blobPage = (CloudBlobDirectory)blobItem;
+                    var blobDirectory = (CloudBlobDirectory)blobItem;
 
-                    var blobs1 = blobPage.ListBlobs();
-                    RestoreFilesType(blobs1, filename, restorePath);
+                    RestoreFilesType(blobDirectory.ListBlobs(), filename, restorePath);
                 }
             }
 

@@ -9,17 +9,11 @@ namespace AzureUploader
     /// </summary>
     class SqlBackup
     {
-        public static List<String> CreateBackup(String filename)
+        public static List<String> CreateBackup(String serverName)
         {
-            // The split result and the default server and database values are all overwritten
-            // below, so only the filename argument decides the server.
-            String[] FullName = filename.Split('-');
-            String DatabaseServerName = "DEV-PC\\SQLEXPRESS";
-            String DatabaseName = "db_test";
             //List of store backup file
             List<String> filenames = new List<String>();
-            DatabaseServerName = filename;
-            Microsoft.SqlServer.Management.Smo.Server srvr = new Microsoft.SqlServer.Management.Smo.Server(DatabaseServerName);
+            Microsoft.SqlServer.Management.Smo.Server srvr = new Microsoft.SqlServer.Management.Smo.Server(serverName);
 
             foreach (Database dbase in srvr.Databases)
             {
@@ -29,7 +23,7 @@ namespace AzureUploader
                     {
                         // The name is dated month-day-year, so later runs on the same day append
                         // to the same file, because Initialize is false.
-                        DatabaseName = dbase.Name+"-"+DateTime.Now.Month+"-"+DateTime.Now.Day+"-"+DateTime.Now.Year+ ".bak";
+                        String backupFileName = dbase.Name+"-"+DateTime.Now.Month+"-"+DateTime.Now.Day+"-"+DateTime.Now.Year+ ".bak";
 
                         Microsoft.SqlServer.Management.Smo.Backup bk = new Microsoft.SqlServer.Management.Smo.Backup();
 
@@ -37,7 +31,7 @@ namespace AzureUploader
 
                         bk.Database = dbase.Name;
 
-                        Microsoft.SqlServer.Management.Smo.BackupDeviceItem bdi = new Microsoft.SqlServer.Management.Smo.BackupDeviceItem(DatabaseName, Microsoft.SqlServer.Management.Smo.DeviceType.File);
+                        Microsoft.SqlServer.Management.Smo.BackupDeviceItem bdi = new Microsoft.SqlServer.Management.Smo.BackupDeviceItem(backupFileName, Microsoft.SqlServer.Management.Smo.DeviceType.File);
 
                         bk.Devices.Add(bdi);
 
@@ -52,7 +46,7 @@ namespace AzureUploader
 
                         bk.SqlBackup(srvr);
                         bk.Wait();
-                        filenames.Add(DatabaseName);
+                        filenames.Add(backupFileName);
                     }
                 }
                 catch(Exception)

@@ -86,30 +86,30 @@ namespace GarnoDor.Dialogs
                 if (account != null && account.AccountName != null && account.AccessKey != null)
                 {
                     ItemCollection collection = treeContainer.Items;
-                    List<string> deletes = new List<string>();
+                    List<string> selected = new List<string>();
 
                     foreach (TreeViewItem t in collection)
                     {
                         CheckBox c = (CheckBox)t.Header;
                         if (c.IsChecked == true)
                         {
-                            deletes.Add(c.Content.ToString());
+                            selected.Add(c.Content.ToString());
                         }
                     }
 
-                    if (deletes.Count > 0)
+                    if (selected.Count > 0)
                     {
                         // One thread is started per chosen container, so results arrive in
                         // whatever order the threads finish, not in tree order. Pressing the
                         // button again adds new lines; it does not replace the old ones.
-                        for (int i = 0; i < deletes.Count; i++)
+                        for (int i = 0; i < selected.Count; i++)
                         {
-                            ParameterizedThreadStart pts = new ParameterizedThreadStart(cursorSize);
+                            ParameterizedThreadStart pts = new ParameterizedThreadStart(CheckContainerSize);
                             Thread td = new Thread(pts);
                             // The thread argument list has a fixed layout: index 0 is the
-                            // container, 1 is the account name and 2 is the access key. cursorSize
-                            // reads it in exactly that order.
-                            td.Start(new List<string> { deletes[i], account.AccountName, account.AccessKey });
+                            // container, 1 is the account name and 2 is the access key.
+                            // CheckContainerSize reads it in exactly that order.
+                            td.Start(new List<string> { selected[i], account.AccountName, account.AccessKey });
                         }
                     }
                     else
@@ -132,7 +132,7 @@ namespace GarnoDor.Dialogs
         /// This runs on a worker thread, so it must not touch controls directly; the result goes
         /// through InsertDetailInList.
         /// </summary>
-        public void cursorSize(object details)
+        public void CheckContainerSize(object details)
         {
             try
             {

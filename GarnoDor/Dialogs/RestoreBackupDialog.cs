@@ -64,8 +64,7 @@ namespace GarnoDor.Dialogs
             try
             {
                 System.Windows.Forms.FolderBrowserDialog fldrBrowser = new System.Windows.Forms.FolderBrowserDialog();
-                var validName = fldrBrowser.ShowDialog();
-                if (validName == System.Windows.Forms.DialogResult.OK)
+                if (fldrBrowser.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     // The label holds the only copy of the chosen path. Later steps read it back
                     // from here.

@@ -8,7 +8,7 @@ namespace GarnoDor.Logics
 {
     /// <summary>
     /// The container calls of the dialogs. Each call builds the account from the given name and
-    /// key, as ContainerSizeDialog.cursorSize does.
+    /// key, as ContainerSizeDialog.CheckContainerSize does.
     /// </summary>
     class AzureFunctions
     {
