@@ -76,14 +76,12 @@ namespace AzureUploader
         /// <returns></returns>
         public static bool IsExistsSchedulerName(string schedulername)
         {
-            bool isexists;
             document = XDocument.Load(pathScheduler);
             // The match is exact and case-sensitive, and a scheduler without a SchedulerName
             // attribute makes Value throw.
-            isexists = (from e in document.Descendants("scheduler")
-                        where e.Attribute("SchedulerName").Value == schedulername
-                        select e).Select(i => i).Any();
-            return isexists;
+            return (from e in document.Descendants("scheduler")
+                    where e.Attribute("SchedulerName").Value == schedulername
+                    select e).Select(i => i).Any();
         }
 
         /// <summary>
@@ -126,8 +124,7 @@ namespace AzureUploader
                 List<XAttribute> xSchedulers = (from i in document.Element("schedulers").Elements("scheduler") where i.Attribute("Type").Value == type select i).Select(i => i.Attribute("SchedulerName")).ToList();
                 foreach (var schedname in xSchedulers)
                 {
-                    string sname = (string)schedname;
-                    schedulers.Add(sname);
+                    schedulers.Add((string)schedname);
                 }
 
             }
@@ -160,27 +157,24 @@ namespace AzureUploader
         /// <returns></returns>
         public static Scheduler GetSchedulerDetails(string schedulername)
         {
-            Scheduler sched;
             document = XDocument.Load(pathScheduler);
-            sched = new Scheduler();
             // Single throws unless exactly one scheduler has this name, so names must stay unique
             // in the file.
-            sched = (from e in document.Descendants("scheduler")
-                     where e.Attribute("SchedulerName").Value == schedulername
-                     select new Scheduler
-                     {
-                         // Each conversion throws if its attribute is missing or its text does not
-                         // parse.
-                         SchedulerId = Convert.ToInt32(e.Attribute("SchedulerId").Value),
-                         SchedulerName = e.Attribute("SchedulerName").Value,
-                         MailId = e.Attribute("MailId").Value,
-                         ContactName = e.Attribute("ContactName").Value,
-                         ContainerName = e.Attribute("ContainerName").Value,
-                         Type = e.Attribute("Type").Value,
-                         CreateDate = Convert.ToDateTime(e.Attribute("CreateDate").Value),
-                         Active = Convert.ToBoolean(e.Attribute("Active").Value)
-                     }).Single();
-            return sched;
+            return (from e in document.Descendants("scheduler")
+                    where e.Attribute("SchedulerName").Value == schedulername
+                    select new Scheduler
+                    {
+                        // Each conversion throws if its attribute is missing or its text does not
+                        // parse.
+                        SchedulerId = Convert.ToInt32(e.Attribute("SchedulerId").Value),
+                        SchedulerName = e.Attribute("SchedulerName").Value,
+                        MailId = e.Attribute("MailId").Value,
+                        ContactName = e.Attribute("ContactName").Value,
+                        ContainerName = e.Attribute("ContainerName").Value,
+                        Type = e.Attribute("Type").Value,
+                        CreateDate = Convert.ToDateTime(e.Attribute("CreateDate").Value),
+                        Active = Convert.ToBoolean(e.Attribute("Active").Value)
+                    }).Single();
         }
         #endregion
 
@@ -219,11 +213,10 @@ namespace AzureUploader
         /// <returns></returns>
         public static List<FileUpload> GetFileUploadDetails(string schedulerid)
         {
-            List<FileUpload> files = new List<FileUpload>();
             document = XDocument.Load(pathFileUpload);
             // The id is compared as text, so "01" does not match a stored "1". An unknown id gives
             // an empty list.
-            files = document.Descendants("file").Where(i => i.Attribute("SchedulerId").Value == schedulerid).Select(x => new FileUpload
+            return document.Descendants("file").Where(i => i.Attribute("SchedulerId").Value == schedulerid).Select(x => new FileUpload
             {
                 FileID = Convert.ToInt32(x.Attribute("FileID").Value),
                 FilePath = x.Attribute("FilePath").Value,
@@ -234,9 +227,6 @@ namespace AzureUploader
                 UploadCount = Convert.ToInt32(x.Attribute("UploadCount").Value),
                 UploadTime = Convert.ToDateTime(x.Attribute("UploadTime").Value)
             }).ToList();
-
-            return files;
-
         }
 
         /// <summary>
@@ -295,11 +285,10 @@ namespace AzureUploader
         /// <returns></returns>
         public static List<FileRestore> GetFileRestoreDetails(string schedulerid)
         {
-            List<FileRestore> files = new List<FileRestore>();
             document = XDocument.Load(pathFileRestore);
             // Matching works as in GetFileUploadDetails, with the id compared as text. Every
             // record must carry RestorePath as well.
-            files = document.Descendants("file").Where(i => i.Attribute("SchedulerId").Value == schedulerid).Select(x => new FileRestore
+            return document.Descendants("file").Where(i => i.Attribute("SchedulerId").Value == schedulerid).Select(x => new FileRestore
             {
                 RestoreId = Convert.ToInt32(x.Attribute("RestoreId").Value),
                 FilePath = x.Attribute("FilePath").Value,
@@ -311,9 +300,6 @@ namespace AzureUploader
                 RestoredTime = Convert.ToDateTime(x.Attribute("RestoredTime").Value),
                 RestorePath = x.Attribute("RestorePath").Value
             }).ToList();
-
-            return files;
-
         }
 
         /// <summary>

@@ -34,8 +34,7 @@ namespace GarnoDor
             con.Open();
             try
             {
-                int rowAffected = command.ExecuteNonQuery();
-                return rowAffected;
+                return command.ExecuteNonQuery();
             }
             finally
             {
@@ -54,8 +53,7 @@ namespace GarnoDor
             con.Open();
             try
             {
-                int rowAffected = command.ExecuteNonQuery();
-                return rowAffected;
+                return command.ExecuteNonQuery();
             }
             finally
             {
@@ -71,8 +69,7 @@ namespace GarnoDor
             {
                 // The direct cast throws if the scalar is null or not an Int32, for example an
                 // empty result.
-                int count = (int)command.ExecuteScalar();
-                return count;
+                return (int)command.ExecuteScalar();
             }
             finally
             {
@@ -104,8 +101,7 @@ namespace GarnoDor
             {
                 // Convert.ToString turns a null or DBNull scalar into an empty string rather than
                 // throwing.
-                string value = Convert.ToString(command.ExecuteScalar());
-                return value;
+                return Convert.ToString(command.ExecuteScalar());
             }
             finally
             {

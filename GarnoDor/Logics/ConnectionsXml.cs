@@ -117,9 +117,8 @@ namespace GarnoDor.Logics
             document = XDocument.Load(pathScheduler);
             // The comparison is exact and case-sensitive; a scheduler element without a
             // SchedulerName attribute throws here.
-            var isExists = (from i in document.Descendants("scheduler").Where(e => e.Attribute("SchedulerName").Value == schedulername)
-                            select i).Any();
-            return isExists;
+            return (from i in document.Descendants("scheduler").Where(e => e.Attribute("SchedulerName").Value == schedulername)
+                    select i).Any();
         }
 
         /// <summary>
@@ -135,7 +134,7 @@ namespace GarnoDor.Logics
             {
                 // The (int) cast throws if any scheduler element lacks SchedulerId or holds a
                 // non-numeric value.
-                index = ((int)document.Descendants("scheduler").Max(i => (int)i.Attribute("SchedulerId"))) + 1;
+                index = document.Descendants("scheduler").Max(i => (int)i.Attribute("SchedulerId")) + 1;
             }
 
             document.Element("schedulers").Add
@@ -170,8 +169,7 @@ namespace GarnoDor.Logics
 
                 foreach (var attribute in attributeLists)
                 {
-                    string str = (string)attribute;
-                    strlist.Add(str);
+                    strlist.Add((string)attribute);
                 }
             }
 
@@ -210,7 +208,7 @@ namespace GarnoDor.Logics
             document = XDocument.Load(pathFileUpload);
             if ((from i in document.Descendants("file").Attributes("FileID") select i).Any())
             {
-                index = ((int)document.Descendants("file").Max(i => (int)i.Attribute("FileID"))) + 1;
+                index = document.Descendants("file").Max(i => (int)i.Attribute("FileID")) + 1;
             }
 
             document.Element("files").Add
@@ -240,7 +238,7 @@ namespace GarnoDor.Logics
             document = XDocument.Load(pathFileRestore);
             if ((from i in document.Descendants("file").Attributes("RestoreId") select i).Any())
             {
-                index = ((int)document.Descendants("file").Max(i => (int)i.Attribute("RestoreId"))) + 1;
+                index = document.Descendants("file").Max(i => (int)i.Attribute("RestoreId")) + 1;
             }
 
             document.Element("files").Add
