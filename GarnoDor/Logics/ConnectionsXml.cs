@@ -29,32 +29,32 @@ namespace GarnoDor.Logics
         {
             if (!File.Exists(pathAccount))
             {
-                document = new XDocument(new XDeclaration("0.1", "utf-8", "yes"), new XElement("accounts"));
+                document = new XDocument(new XDeclaration("1.0", "utf-8", "yes"), new XElement("accounts"));
                 document.Save(pathAccount);
 
             }
 
             if (!File.Exists(pathScheduler))
             {
-                document = new XDocument(new XDeclaration("0.1", "utf-8", "yes"), new XElement("schedulers"));
+                document = new XDocument(new XDeclaration("1.0", "utf-8", "yes"), new XElement("schedulers"));
                 document.Save(pathScheduler);
             }
 
             if (!File.Exists(pathFileUpload))
             {
-                document = new XDocument(new XDeclaration("0.1", "utf-8", "yes"), new XElement("files"));
+                document = new XDocument(new XDeclaration("1.0", "utf-8", "yes"), new XElement("files"));
                 document.Save(pathFileUpload);
             }
 
             if (!File.Exists(pathFileRestore))
             {
-                document = new XDocument(new XDeclaration("0.1", "utf-8", "yes"), new XElement("files"));
+                document = new XDocument(new XDeclaration("1.0", "utf-8", "yes"), new XElement("files"));
                 document.Save(pathFileRestore);
             }
 
             if (!File.Exists(pathHistory))
             {
-                document = new XDocument(new XDeclaration("0.1", "utf-8", "yes"), new XElement("uploads"));
+                document = new XDocument(new XDeclaration("1.0", "utf-8", "yes"), new XElement("uploads"));
                 document.Save(pathHistory);
             }
         }
